@@ -320,7 +320,7 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
 
 	/// <summary>
 	/// An unknown leaderboard name falls back to the list of all leaderboards. When not signed in,
-	/// this overload starts login but sets no callback, so nothing opens after sign-in.
+	/// it starts login and opens the board once signed in.
 	/// </summary>
 	public void ShowLeaderboard(string strLeaderboardID)
 	{
@@ -339,6 +339,7 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
 		}
 		else
 		{
+			m_LoginCallback = delegate { ShowLeaderboard(strLeaderboardID); };
 			LoginToGameCenter();
 		}
 	}
@@ -1093,6 +1094,7 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
         if (string.IsNullOrEmpty(www.error) && www.texture && !string.IsNullOrEmpty(strPlayerID) && m_vFriends.ContainsKey(strPlayerID))
         {
             m_vFriends[strPlayerID]._Avatar = www.texture;
+            m_vPlayersAvatars[strPlayerID] = m_vFriends[strPlayerID]._Avatar;
             // The file is named after the player ID and sits in the Avatars folder created in
             // Awake.
             string image_path = m_strAvatarsPath + "/" + strPlayerID + ".jpg";
@@ -1153,13 +1155,13 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
     private void EvAwardAchievementSucceeded(string strAchievementID, bool bNewlyUnlocked)
     {
 		string strValue = string.Empty;
-		if(strValue != string.Empty)
+		if(m_vInvertAchiementDictionary.TryGetValue(strAchievementID, out strValue) == true)
 		{
-			if(m_vInvertAchiementDictionary.TryGetValue(strAchievementID, out strValue) == true)
+			if(strValue != string.Empty)
 			{
 				if(m_vCashedAchievements.ContainsKey(strValue))
 				{
-					m_vCashedAchievements.Remove(strAchievementID);
+					m_vCashedAchievements.Remove(strValue);
 				}
 			}
 		}
@@ -1168,13 +1170,13 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
     private void EvAwardAchievementSucceeded(string strAchievementID)
     {
 		string strValue = string.Empty;
-		if(strValue != string.Empty)
+		if(m_vInvertAchiementDictionary.TryGetValue(strAchievementID, out strValue) == true)
 		{
-			if(m_vInvertAchiementDictionary.TryGetValue(strAchievementID, out strValue) == true)
+			if(strValue != string.Empty)
 			{
 				if(m_vCashedAchievements.ContainsKey(strValue))
 				{
-					m_vCashedAchievements.Remove(strAchievementID);
+					m_vCashedAchievements.Remove(strValue);
 				}
 			}
 		}
@@ -1188,7 +1190,7 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
 		{
 			if(m_vCashedAchievements.ContainsKey(strValue))
 			{
-				m_vCashedAchievements.Remove(strAchievementID);
+				m_vCashedAchievements.Remove(strValue);
 			}
 		}
     }
