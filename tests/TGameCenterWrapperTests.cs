@@ -122,11 +122,6 @@ public class TGameCenterWrapperTests : IDisposable
 		return TakeOutput();
 	}
 
-	private static int Count(string strText, string strPart)
-	{
-		return strText.Split(strPart).Length - 1;
-	}
-
 	[Fact]
 	public void Start_SurvivorLoadsAndSetsUp_DuplicateIsDestroyedAndDoesNothing()
 	{
@@ -282,7 +277,7 @@ public class TGameCenterWrapperTests : IDisposable
 		string strOut = TakeOutput();
 		Assert.True(TGameCenterWrapper.IsGameCenterReady());
 		Assert.Contains("Achievement " + UNLOCK_ID + ": 0/0 steps, unlocked", strOut);
-		Assert.Equal(2, Count(strOut, "Achievement "));
+		Assert.Equal(3, strOut.Split("Achievement ").Length);
 
 		TGameCenterWrapper.SignOut();
 		TGameCenterWrapper.LoginToGameCenter();
