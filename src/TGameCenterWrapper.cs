@@ -469,7 +469,9 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
             if (m_vLeaderboadDictionary.ContainsKey(strLeaderboardName) == false)
                 return;
 
-            PlayGameServices.submitScore(m_vLeaderboadDictionary[strLeaderboardName], lScore);
+            // Sends the best cached score, so its confirmation never clears a higher score that
+            // was cached offline.
+            PlayGameServices.submitScore(m_vLeaderboadDictionary[strLeaderboardName], m_vCashedLeaderboards[strLeaderboardName]);
         }
 	}
 
@@ -1202,11 +1204,13 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
     private void AddFriendToBeat(GPGScore score, string strLeaderboard)
     {
 		GCFriend cFr = null;
+		string strOldAvatarUrl = string.Empty;
 		for(int i=0; i<m_vFriendsToBeat.Count; i++)
 		{
 			if(m_vFriendsToBeat[i]._Id == score.playerId)
 			{
 				cFr = m_vFriendsToBeat[i];
+				strOldAvatarUrl = cFr._AvatarPath;
 				m_vFriendsToBeat[i].Init(score, strLeaderboard);
 				break;
 			}
@@ -1217,9 +1221,11 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
 			m_vFriendsToBeat.Add(new GCFriend(score, strLeaderboard));
             PlayGameServices.loadPlayer(score.playerId);
 		}
-		else if(cFr._AvatarPath != score.avatarUrl)
+		else if(strOldAvatarUrl != score.avatarUrl)
 		{
 			cFr._AvatarPath = score.avatarUrl;
+			// Drops the held texture, so LoadAvatar downloads the new one.
+			m_vPlayersAvatars.Remove(cFr._Id);
 			PlayGameServices.loadPlayer(cFr._Id);
 		}
     }
@@ -1256,6 +1262,7 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
     {
         if (list.Count > 0)
         {
+            string strCategory = m_strRetrieveCategoryFriendToBeat;
             if (m_strRetrieveCategoryFriendToBeat != string.Empty)
             {
                 for (int i = list.Count - 1; i >= 0; i--)
@@ -1281,7 +1288,7 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
 			
 				foreach(GPGScore score in list)
 				{
-                    vFriends.Add(new GCFriend(score, m_strRetrieveCategoryFriendToBeat));
+                    vFriends.Add(new GCFriend(score, strCategory));
 				}
                 
                 EventRetrieveFriendsScoresFinished(vFriends);
@@ -1295,7 +1302,7 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
                     {
                         if (list[i].playerId == m_strRetrieveScorePlayerID)
                         {
-                            EventRetrieveScoreForPlayerIDFinished(new GCFriend(list[i], m_strRetrieveCategoryFriendToBeat));
+                            EventRetrieveScoreForPlayerIDFinished(new GCFriend(list[i], strCategory));
                             // Cleared after the first match, so only one per-player event fires
                             // per request. If no entry matches, the ID stays pending for the next
                             // reply.

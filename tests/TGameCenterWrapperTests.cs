@@ -197,6 +197,13 @@ public class TGameCenterWrapperTests : IDisposable
 
 		cWrapper.ReportScore(300, TIME_ATTACK);
 		Assert.Contains("1. Bob 300", Board(TIME_ATTACK_ID));
+
+		// Signed in, a lower score sends the best one cached offline, so that one is not lost.
+		TGameCenterWrapper.SignOut();
+		cWrapper.ReportScore(800, CLASSIC);
+		TGameCenterWrapper.LoginToGameCenter();
+		cWrapper.ReportScore(100, CLASSIC);
+		Assert.Contains("2. Bob 800", Board(CLASSIC_ID));
 	}
 
 	[Fact]
