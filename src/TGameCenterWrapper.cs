@@ -164,15 +164,15 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
 
             DontDestroyOnLoad(gameObject);
 
-			GPGManager.authenticationSucceededEvent += new Action<string>(EvPlayerAuthenticated);
-			GPGManager.authenticationFailedEvent += new Action<string>(EvAuthenticationFailed);
-			GPGManager.submitScoreSucceededEvent += new Action<string, Dictionary<string, object>>(EvReportScoreFinished);
-			GPGManager.submitScoreFailedEvent += new Action<string, string>(EvReportScoreFailed);
-			GPGManager.loadScoresSucceededEvent += new Action<List<GPGScore>>(EvRetrieveFriendsScoresDidLoad);
-			GPGManager.loadScoresFailedEvent += new Action<string, string>(EvLoadScoresForLeaderboardFailed);
-			GPGManager.unlockAchievementSucceededEvent += new Action<string, bool>(EvAwardAchievementSucceeded);
-			GPGManager.incrementAchievementSucceededEvent += new Action<string, bool>(EvAwardIncrementAchievementSucceeded);
-			GPGManager.loadPlayerCompletedEvent += new Action<GPGPlayerInfo, string>(EvLoadPlayerCompleted);
+			GPGManager.authenticationSucceededEvent += EvPlayerAuthenticated;
+			GPGManager.authenticationFailedEvent += EvAuthenticationFailed;
+			GPGManager.submitScoreSucceededEvent += EvReportScoreFinished;
+			GPGManager.submitScoreFailedEvent += EvReportScoreFailed;
+			GPGManager.loadScoresSucceededEvent += EvRetrieveFriendsScoresDidLoad;
+			GPGManager.loadScoresFailedEvent += EvLoadScoresForLeaderboardFailed;
+			GPGManager.unlockAchievementSucceededEvent += EvAwardAchievementSucceeded;
+			GPGManager.incrementAchievementSucceededEvent += EvAwardIncrementAchievementSucceeded;
+			GPGManager.loadPlayerCompletedEvent += EvLoadPlayerCompleted;
 
             m_vLeaderboadDictionary = new Dictionary<string, string>
 			{
@@ -246,17 +246,17 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
 	{
 		if(this == singleton)
 		{
-			// Method-group delegates of the same method and target compare equal, so these new
-			// instances remove the handlers added in Awake.
-			GPGManager.authenticationSucceededEvent -= new Action<string>(EvPlayerAuthenticated);
-			GPGManager.authenticationFailedEvent -= new Action<string>(EvAuthenticationFailed);
-			GPGManager.submitScoreSucceededEvent -= new Action<string, Dictionary<string, object>>(EvReportScoreFinished);
-			GPGManager.submitScoreFailedEvent -= new Action<string, string>(EvReportScoreFailed);
-			GPGManager.loadScoresSucceededEvent -= new Action<List<GPGScore>>(EvRetrieveFriendsScoresDidLoad);
-			GPGManager.loadScoresFailedEvent -= new Action<string, string>(EvLoadScoresForLeaderboardFailed);
-			GPGManager.unlockAchievementSucceededEvent -= new Action<string, bool>(EvAwardAchievementSucceeded);
-			GPGManager.incrementAchievementSucceededEvent -= new Action<string, bool>(EvAwardIncrementAchievementSucceeded);
-			GPGManager.loadPlayerCompletedEvent -= new Action<GPGPlayerInfo, string>(EvLoadPlayerCompleted);
+			// Method-group delegates of the same method and target compare equal, so these
+			// remove the handlers added in Awake.
+			GPGManager.authenticationSucceededEvent -= EvPlayerAuthenticated;
+			GPGManager.authenticationFailedEvent -= EvAuthenticationFailed;
+			GPGManager.submitScoreSucceededEvent -= EvReportScoreFinished;
+			GPGManager.submitScoreFailedEvent -= EvReportScoreFailed;
+			GPGManager.loadScoresSucceededEvent -= EvRetrieveFriendsScoresDidLoad;
+			GPGManager.loadScoresFailedEvent -= EvLoadScoresForLeaderboardFailed;
+			GPGManager.unlockAchievementSucceededEvent -= EvAwardAchievementSucceeded;
+			GPGManager.incrementAchievementSucceededEvent -= EvAwardIncrementAchievementSucceeded;
+			GPGManager.loadPlayerCompletedEvent -= EvLoadPlayerCompleted;
 		}
 		
 		base.OnDestroy();
