@@ -406,17 +406,17 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
 	/// wide is discarded. An unknown player triggers a profile load and gets null now; the avatar
 	/// arrives later through EventLoadUserAvatarSuccess.
 	/// </summary>
-	public Texture2D GetPlayerPhoto(string strPlayedID)
+	public Texture2D GetPlayerPhoto(string strPlayerID)
 	{
         Texture2D cTex = null;
 
-        if (m_vFriends.ContainsKey(strPlayedID))
+        if (m_vFriends.ContainsKey(strPlayerID))
         {
-            if (File.Exists(m_vFriends[strPlayedID].AvatarPath))
+            if (File.Exists(m_vFriends[strPlayerID].AvatarPath))
             {
                 try
                 {
-                    byte[] data = File.ReadAllBytes(m_vFriends[strPlayedID].AvatarPath);
+                    byte[] data = File.ReadAllBytes(m_vFriends[strPlayerID].AvatarPath);
                     if (data != null)
                     {
                         // LoadImage resizes the texture to the decoded image, so the 128x128 size
@@ -433,14 +433,14 @@ public class TGameCenterWrapper : TSingleton<TGameCenterWrapper>
                 }
                 catch (Exception cException)
                 {
-                    Debug.LogWarning("Nie udalo sie zaladowac zdjecie gracza " + strPlayedID + "\n" + cException.Message);
+                    Debug.LogWarning("Nie udalo sie zaladowac zdjecie gracza " + strPlayerID + "\n" + cException.Message);
                     return null;
                 }
             }
         }
         else
         {
-            PlayGameServices.loadPlayer(strPlayedID);
+            PlayGameServices.loadPlayer(strPlayerID);
         }
         return cTex;
 	}
